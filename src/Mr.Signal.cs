@@ -137,13 +137,13 @@ namespace Mr.Signal
 					if (MR9270S_STR.Rec_nuw > 0)
 					{
 						list_view.long_time_scr tep_intime = tep_ime2.date_to_long(MR9270S_STR.rec_start);
+						tep_ime2.time_start = tep_intime.date_L;
 						// The end time is the start time plus the remaining record length, on the
 						// long-time scale from date_to_long.
 						tep_intime.date_L = tep_intime.date_L + MR9270S_STR.time_Len_save;
 						list_view.date_time_str end_tt;
 						end_tt = tep_ime2.long_to_data(tep_intime);
 						Rec_msg[0] = tep_ime2.date_to_char(MR9270S_STR.rec_start, 0x6f) + " -> " + tep_ime2.date_to_char(end_tt, 0x6f);
-						tep_ime2.time_start = tep_intime.date_L;
 						tep_ime2.time_interval = MR9270S_STR.REC_int;
 						// Samples per channel come from the word count. For example, 1000 words
 						// over 2 channels gives 250.
