@@ -235,7 +235,7 @@ namespace nModbusPC
         void History_MouseMove(object sender, MouseEventArgs e)
         {
             curve.L_CVs.Cur = e.X;
-            history.Invalidate();
+            history.Refresh();
         }
 
         void History_MouseDown(object sender, MouseEventArgs e)
