@@ -258,10 +258,10 @@ namespace Mr.Signal
             tep = 0;
             while (tep < val.Length)
             {
-                // CV_shu.Length / 2 equals the column count only when the array has exactly two
-                // rows. val must have no more entries than there are rows.
-                H = CVPR.CV_shu.Length/2 - 1;
-                for (Int32 Ka = 0; Ka < (CVPR.CV_shu.Length/2 - 1); Ka++)
+                // GetLength(1) is the column count, whatever the number of rows. val must have no
+                // more entries than there are rows.
+                H = CVPR.CV_shu.GetLength(1) - 1;
+                for (Int32 Ka = 0; Ka < (CVPR.CV_shu.GetLength(1) - 1); Ka++)
                 {
                     // The copy runs from the high end downward, so each slot is read before it is
                     // overwritten.
@@ -403,7 +403,10 @@ namespace Mr.Signal
                                         CVPR.Font_clr,
                                         x + 5,
                                         p.Y - 10);
-
+                    MAX_CH[0] -= MAX_CH_VL[0];
+                }
+                if (CVPR.chanals > 1)
+                {
                     tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, (int)CVPR.dip[1]);
                     g.DrawString(tep_STR,
                                         new Font("宋体", 9),
@@ -411,7 +414,6 @@ namespace Mr.Signal
                                         x + CVPR.W - 48,
                                         p.Y - 10);
 
-                    MAX_CH[0] -= MAX_CH_VL[0];
                     MAX_CH[1] -= MAX_CH_VL[1];
                 }                
                 p2.Y += ch;                
@@ -426,7 +428,9 @@ namespace Mr.Signal
                                     CVPR.Font_clr,
                                     x + 5,
                                     p2.Y - 10);
-
+            }
+            if (CVPR.chanals > 1)
+            {
                 tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, (int)CVPR.dip[1]);
                 g.DrawString(tep_STR,
                                     new Font("宋体", 9),
@@ -441,7 +445,7 @@ namespace Mr.Signal
             p2.X = CVPR.Left_offset + x + CVPR.CVW - 1;
             p2.Y = CVPR.Top_offset + y + CVPR.CVH - 1;
             
-            w = y + CVPR.Left_offset + CVPR.CVW - 30;
+            w = x + CVPR.Left_offset + CVPR.CVW - 30;
             // Vertical grid lines are a fixed 80 px apart, measured from the right edge less
             // GIV_WJ. Each one is labelled GIV_AX time units earlier than the one to its right.
             CVPR.GIV_W = 80;
@@ -634,9 +638,9 @@ namespace Mr.Signal
             h_ac_point = (Int32)CVPR.CS_Time_End.date_L;  
 
             //There How much data point
-            if (h_ab_point > CVPR.Point_s)
+            if (h_ab_point >= CVPR.Point_s)
                 h_ab_point = CVPR.Point_s - 1;
-            if (h_ac_point > CVPR.Point_s)
+            if (h_ac_point >= CVPR.Point_s)
                 h_ac_point = CVPR.Point_s - 1;
 
             //Calculate the number of data points on the screen
@@ -1023,9 +1027,9 @@ namespace Mr.Signal
             h_ab_point = (Int32)L_CVs.CS_Time_Start.date_L;
             h_ac_point = (Int32)L_CVs.CS_Time_End.date_L;
             //How much data points
-            if (h_ab_point > L_CVs.Point_s)
+            if (h_ab_point >= L_CVs.Point_s)
                 h_ab_point = L_CVs.Point_s - 1;
-            if (h_ac_point > L_CVs.Point_s)
+            if (h_ac_point >= L_CVs.Point_s)
                 h_ac_point = L_CVs.Point_s - 1;
 
             L_CVW_Point = (h_ac_point - h_ab_point)/L_CVW;
@@ -1490,9 +1494,9 @@ namespace Mr.Signal
                 if (HCtep.R_x > (HCtep.W - HCtep.H_w))
                 {
                     // If a body drag would push past the right end, the right edge is pinned and
-                    // the left handle goes back to its old position. The width is kept.
+                    // the left handle is set the thumb span before it. The width is kept.
                     HCtep.R_x = HCtep.W - HCtep.H_w;
-                    HCtep.L_x = tep2;
+                    HCtep.L_x = HCtep.R_x - HCtep.C_W;
                 }
             }
             if (HCtep.X_CS == 5)
@@ -1566,10 +1570,9 @@ namespace Mr.Signal
         /// </summary>
         public Pen[] CV_color = { Pens.Black, Pens.Blue, Pens.PaleGoldenrod, Pens.Aqua, Pens.Aqua, Pens.Aqua };
         /// <summary>
-        /// Legend colours, indexed by channel. The list has four entries, one fewer than needed for
-        /// each pen in CV_color beyond index 3.
+        /// Legend colours, indexed by channel, one for each pen in CV_color.
         /// </summary>
-        public Color[] C_color = { Color.Black, Color.Blue, Color.PaleGoldenrod, Color.Aqua };
+        public Color[] C_color = { Color.Black, Color.Blue, Color.PaleGoldenrod, Color.Aqua, Color.Aqua, Color.Aqua };
     }
 
 }

@@ -22,6 +22,39 @@ namespace nModbusPC.Tests
             return bitmap;
         }
 
+        /// <summary>Draws the live chart as the window's panel does, 1000 x 300.</summary>
+        static void Paint_Live(Curve curve, Curve.CV_str cv)
+        {
+            using (Bitmap bitmap = new Bitmap(1000, 300))
+            using (Graphics g = Graphics.FromImage(bitmap))
+            {
+                cv.W = bitmap.Width;
+                cv.H = bitmap.Height;
+                curve.Paint_GIV(g, 0, 0, 0, cv);
+            }
+        }
+
+        /// <summary>The chart with the given number of channels, all at zero and shown.</summary>
+        static Curve.CV_str Channels(Curve.CV_str cv, int chanals)
+        {
+            cv.chanals = (byte)chanals;
+            cv.CV_shu = new int[chanals, cv.CV_shu.GetLength(1)];
+            cv.CV_shu_dis = new int[chanals, cv.CV_shu_dis.GetLength(1)];
+            cv.MAX_H = new int[chanals];
+            cv.MIN_L = new int[chanals];
+            cv.Range_H = new int[chanals];
+            cv.Range_L = new int[chanals];
+            cv.dip = new byte[chanals];
+            cv.En = new bool[chanals];
+            cv.name = new string[chanals];
+            for (int tep = 0; tep < chanals; tep++)
+            {
+                cv.En[tep] = true;
+                cv.name[tep] = "CH" + (tep + 1);
+            }
+            return cv;
+        }
+
         static int Count(Bitmap bitmap, Color color)
         {
             int count = 0;
@@ -54,6 +87,25 @@ namespace nModbusPC.Tests
             Assert.Equal(new[] { 199, -200 }, curve.Screen_MAX);
             Assert.Equal(new[] { 100, -398 }, curve.Screen_MIN);
             Assert.Equal("00:01:40.0  ", curve.log_len);
+
+            // A window end at the point count stops at the last sample.
+            curve.L_CVs.CS_Time_Start.date_L = 0;
+            curve.L_CVs.CS_Time_End.date_L = 300;
+            Paint_History(curve);
+            Assert.Equal(new[] { 299, 0 }, curve.Screen_MAX);
+        }
+
+        [Fact]
+        public void Legend_has_a_colour_for_a_fifth_channel()
+        {
+            Curve curve = Device.Loaded(Device.Ramp(300)).curve;
+            curve.L_CVs = Channels(curve.L_CVs, 5);
+            curve.Screen_MAX = new int[5];
+            curve.Screen_MIN = new int[5];
+            curve.Average = new int[5];
+            curve.Cur_val = new int[5];
+            // Entries are 80 px apart from x 50, each a name then a swatch 30 px on, at y 10.
+            Assert.Equal(Color.Aqua.ToArgb(), Paint_History(curve).GetPixel(50 + 4 * 80 + 45, 10).ToArgb());
         }
 
         [Fact]
@@ -169,15 +221,18 @@ namespace nModbusPC.Tests
                 form.curve.A_CVs = form.curve.left_move_val(form.curve.A_CVs, new[] { value, -value });
             Assert.Equal(new[] { 3000, 5000, 1000 }, new[] { form.curve.A_CVs.CV_shu[0, 0], form.curve.A_CVs.CV_shu[0, 1], form.curve.A_CVs.CV_shu[0, 2] });
 
-            using (Bitmap bitmap = new Bitmap(1000, 300))
-            using (Graphics g = Graphics.FromImage(bitmap))
-            {
-                form.curve.A_CVs.W = bitmap.Width;
-                form.curve.A_CVs.H = bitmap.Height;
-                form.curve.Paint_GIV(g, 0, 0, 0, form.curve.A_CVs);
-            }
+            Paint_Live(form.curve, form.curve.A_CVs);
             Assert.Equal(new[] { 5000, -1000 }, form.curve.A_CVs.MAX_H);
             Assert.Equal(new[] { 1000, -5000 }, form.curve.A_CVs.MIN_L);
+
+            // Three channels shift as two do; one channel has labels on the left only.
+            Curve.CV_str three = Channels(form.curve.A_CVs, 3);
+            three = form.curve.left_move_val(three, new[] { 1, 2, 3 });
+            three = form.curve.left_move_val(three, new[] { 4, 5, 6 });
+            Assert.Equal(new[] { 6, 3 }, new[] { three.CV_shu[2, 0], three.CV_shu[2, 1] });
+            Curve.CV_str one = Channels(form.curve.A_CVs, 1);
+            one.CV_RUN_JI = 1;
+            Paint_Live(form.curve, one);
         }
     }
 }
