@@ -162,10 +162,10 @@ namespace Mr.Signal
 		/// 3.5.4 读取通道数据1；
 		/// </summary>
 		/// <param name="data_in"></param>
-		private void READinput_data(UInt16[] data_in, UInt16 offset)
+		private void READinput_data(UInt16[] data_in, Int32 offset)
 		{
 			UInt16 ttt;
-			UInt16 start_offset;
+			Int32 start_offset;
 			start_offset = offset;
 			for (ttt = 0; ttt < data_in.Length; ttt++)
 			{
@@ -213,7 +213,7 @@ namespace Mr.Signal
 						values = M9270_MOD.ReadInputRegisters(slaveID, startAddress, numofPoints);
 						// The register address times 2 gives the byte offset of this block in
 						// data_sbuf.
-						READinput_data(values, (UInt16)(startAddress * 2));
+						READinput_data(values, startAddress * 2);
 						exit_err = 11;
 					}
 					catch

@@ -29,7 +29,7 @@ namespace Mr.Signal
         public ushort MS_bei;
         public byte data_type;
         public byte chanal_s;
-        public byte[] data_sbuf = new byte[0x10000];
+        public byte[] data_sbuf = new byte[0x10000 * 2 + 200];  //READ_History 收下的最大记录容量，加最后一块（100 个寄存器）的余量
 
         static readonly DateTime Epoch = new DateTime(2000, 1, 1);
 

@@ -59,6 +59,22 @@ namespace nModbusPC.Tests
         }
 
         [Fact]
+        public void History_past_64_KiB_keeps_each_block_at_its_own_offset_in_the_buffer()
+        {
+            // 16500 samples of 2 channels are 66000 bytes; data_sbuf holds each sample's bytes low first.
+            short[,] samples = Device.Ramp(16500);
+            MR9270S mr = new MR9270S();
+            mr.Set_Master(Device.Connect(samples));
+            mr.READ_REC_info();
+            Assert.NotNull(mr.READ_History());
+            foreach (int i in new[] { 0, 16383, 16499 })
+            {
+                Assert.Equal(samples[i, 0], BitConverter.ToInt16(mr.tep_ime2.data_sbuf, 4 * i));
+                Assert.Equal(samples[i, 1], BitConverter.ToInt16(mr.tep_ime2.data_sbuf, 4 * i + 2));
+            }
+        }
+
+        [Fact]
         public void History_is_null_without_channels_or_when_the_recorder_does_not_answer()
         {
             MR9270S mr = new MR9270S();
