@@ -29,7 +29,9 @@ namespace Mr.Signal
         public ushort MS_bei;
         public byte data_type;
         public byte chanal_s;
-        public byte[] data_sbuf = new byte[0x10000 * 2 + 200];  //READ_History 收下的最大记录容量，加最后一块（100 个寄存器）的余量
+        //READ_History 收下的最大记录容量，加最后一块（100 个寄存器）的余量；用到时才分配，曲线每次绘制新建的 list_view 不带它
+        public byte[] data_sbuf { get { return sbuf ?? (sbuf = new byte[0x10000 * 2 + 200]); } }
+        byte[] sbuf;
 
         static readonly DateTime Epoch = new DateTime(2000, 1, 1);
 
