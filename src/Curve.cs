@@ -200,17 +200,12 @@ namespace Mr.Signal
         public void Max_Min_S(uint Sta, uint end, byte fun)
         {
             uint H;
-            Int32 cvw;
             Int32 tep;
             Int32 K;
 
             // Sums are kept in 64 bits, because a long window of large samples would overflow
             // Int32 before the division.
             Int64[] Average_Long = new Int64[L_CVs.chanals];
-			
-		    cvw = L_CVs.CVW;
-            if (cvw > L_CVs.Point_s)
-                cvw = L_CVs.Point_s;
 
             for (tep = 0; tep < L_CVs.chanals; tep++)
             {
@@ -397,7 +392,7 @@ namespace Mr.Signal
                 g.DrawLine(CVPR.GIV_clr, p, p2);
                 if (CVPR.chanals > 0)
                 {
-                    tep_STR = function1.shu_to_asc(MAX_CH[0], 99999, (int)CVPR.dip[0]);
+                    tep_STR = function1.shu_to_asc(MAX_CH[0], 99999, CVPR.dip[0]);
                     g.DrawString(tep_STR, 
                                         new Font("宋体", 9), 
                                         CVPR.Font_clr,
@@ -407,7 +402,7 @@ namespace Mr.Signal
                 }
                 if (CVPR.chanals > 1)
                 {
-                    tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, (int)CVPR.dip[1]);
+                    tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, CVPR.dip[1]);
                     g.DrawString(tep_STR,
                                         new Font("宋体", 9),
                                         CVPR.Font_clr,
@@ -422,7 +417,7 @@ namespace Mr.Signal
             // labels.
             if (CVPR.chanals > 0)
             {
-                tep_STR = function1.shu_to_asc(MAX_CH[0], 99999, (int)CVPR.dip[0]);
+                tep_STR = function1.shu_to_asc(MAX_CH[0], 99999, CVPR.dip[0]);
                 g.DrawString(tep_STR,
                                     new Font("宋体", 9),
                                     CVPR.Font_clr,
@@ -431,7 +426,7 @@ namespace Mr.Signal
             }
             if (CVPR.chanals > 1)
             {
-                tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, (int)CVPR.dip[1]);
+                tep_STR = function1.shu_to_asc(MAX_CH[1], 99999, CVPR.dip[1]);
                 g.DrawString(tep_STR,
                                     new Font("宋体", 9),
                                     CVPR.Font_clr,
@@ -559,8 +554,6 @@ namespace Mr.Signal
             Int32[] MAX_CH = new Int32[CVPR.MAX_H.Length];
             Int32[] MAX_CH_VL = new Int32[CVPR.MAX_H.Length];
             Int32 h_ab_point, h_ac_point;
-            Int32[] tep_array1 = new Int32[CVPR.MAX_H.Length];
-            Int32[] tep_array2 = new Int32[CVPR.MAX_H.Length];
 
             ch = CVPR.H - (CVPR.Down_offset + CVPR.Top_offset);
             cvw = CVPR.W - (CVPR.Left_offset + CVPR.Right_offset);  
@@ -649,8 +642,6 @@ namespace Mr.Signal
                 L_CVW_Point = 1;
             for (tep = 0; tep < CVPR.chanals; tep++)
             {
-                tep_array1[tep] = -99999999;
-                tep_array2[tep] = 99999999;
                 Wcvw = CVPR.CVW;
 
                 if (Cur_CS >= 0)  //Cursor inside       
@@ -742,7 +733,6 @@ namespace Mr.Signal
             p2k.X = p1.X;
             p2k.Y = CVPR.Top_offset + y + CVPR.CVH - 1;
             
-            w = y + CVPR.Left_offset + CVPR.CVW - 30;
             list_view tep_ime3 = new list_view();
 
             w = p2k.X - 30;
@@ -888,8 +878,6 @@ namespace Mr.Signal
                     }
                 }
             }
-            Pen tep_Y;
-            tep_Y = System.Drawing.Pens.Yellow;
             if (Cur_Mode == 1 || Cur_Mode == 2)
             {
                 p1.X = x + CVPR.Left_offset;
@@ -933,8 +921,6 @@ namespace Mr.Signal
             Int32[] MAX_CH = new Int32[L_CVs.MAX_H.Length];
             Int32[] MAX_CH_VL = new Int32[L_CVs.MAX_H.Length];
             Int32 h_ab_point, h_ac_point;
-            Int32[] tep_array1 = new Int32[L_CVs.MAX_H.Length];
-            Int32[] tep_array2 = new Int32[L_CVs.MAX_H.Length];
             list_view.long_time_scr time_scr;
             list_view.long_time_scr time_scr2;
             list_view.date_time_str time_str;
@@ -1159,7 +1145,6 @@ namespace Mr.Signal
             p2.X = p.X;
             p2.Y = L_CVs.Top_offset + y + L_CVs.CVH - 1;
             
-            w = y + L_CVs.Left_offset + L_CVs.CVW - 30;
  
             list_view tep_ime3 = new list_view();
 
@@ -1190,7 +1175,6 @@ namespace Mr.Signal
                 Cur_data.date_L += (uint)(ab_time / L_CVs.MS_bei);
                 Cur_data.ms = (uint)(ab_time % L_CVs.MS_bei);
             }    
-            time_str = tep_ime3.long_to_data(time_scr);
 
             //calculate the difference in time   
 
@@ -1280,8 +1264,6 @@ namespace Mr.Signal
                 }
             }
             
-            Pen tep_Y;
-            tep_Y = System.Drawing.Pens.Yellow;
             if (Cur_Mode == 1 || Cur_Mode == 2)
             {
                     p.X = x + L_CVs.Left_offset;
@@ -1456,14 +1438,12 @@ namespace Mr.Signal
         public hScroll_scr SRT_HC(hScroll_scr HCtep)
         {
             Int32 tep;
-            Int32 tep2;
             // The handle width is fixed at 20 here, whatever value the caller set.
             HCtep.H_w = 20;
             tep = HCtep.X_IN - HCtep.Loffset;
             // The current thumb span is kept so that dragging the body (mode 3) moves both handles
             // without changing the zoom width.
             HCtep.C_W = HCtep.R_x - HCtep.L_x;
-            tep2 = HCtep.L_x;
             if (HCtep.X_CS == 1)
             {
                 HCtep.R_x = tep;
