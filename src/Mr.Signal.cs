@@ -131,8 +131,7 @@ namespace Mr.Signal
 					int rawsize = Marshal.SizeOf(MR9270S_STR);
 					numofPoints = (ushort)(rawsize / 2);
 					values = M9270_MOD.ReadHoldingRegisters(slaveID, startAddress, numofPoints);
-					object ptr = UshortToStruct(values, typeof(MR927STR));
-					MR9270S_STR = (MR927STR)ptr;
+					MR9270S_STR = (MR927STR)UshortToStruct(values, typeof(MR927STR));
 					// A record count of zero leaves the time span, DIP and buffer settings unset.
 					if (MR9270S_STR.Rec_nuw > 0)
 					{
@@ -165,12 +164,10 @@ namespace Mr.Signal
 		private void READinput_data(UInt16[] data_in, Int32 offset)
 		{
 			UInt16 ttt;
-			Int32 start_offset;
-			start_offset = offset;
 			for (ttt = 0; ttt < data_in.Length; ttt++)
 			{
-				tep_ime2.data_sbuf[start_offset] = (byte)(data_in[ttt] >> 8); start_offset++;
-				tep_ime2.data_sbuf[start_offset] = (byte)(data_in[ttt]); start_offset++;
+				tep_ime2.data_sbuf[offset] = (byte)(data_in[ttt] >> 8); offset++;
+				tep_ime2.data_sbuf[offset] = (byte)(data_in[ttt]); offset++;
 			}
 		}
 		/// <summary>
@@ -241,7 +238,7 @@ namespace Mr.Signal
 					}
 					time_11++;
 				}
-				startAddress += 0x64;
+				startAddress += numofPoints;
 			}
 			value_进度条.Close();
 			return get_data;
@@ -285,7 +282,6 @@ namespace Mr.Signal
 		public void READ_signal_int()
 		{
 			UInt16[] values;
-			byte[] tt_m = new byte[4];
 			slaveID = 1;
 			numofPoints = 2;
 
@@ -322,7 +318,6 @@ namespace Mr.Signal
 		public void READ_signal_intV2()
 		{
 			UInt16[] values;
-			byte[] tt_m = new byte[4];
 			slaveID = 1;
 			numofPoints = 2;
 
