@@ -189,15 +189,15 @@ namespace Mr.Signal
 			short value;
 			// Each block is 100 registers, which is 200 bytes, rounded up. For example, Record_cp
 			// 450 gives 3 blocks.
-			UInt16 end_time = (UInt16)(MR9270S_STR.Record_cp / 200);
+			UInt16 blocks = (UInt16)(MR9270S_STR.Record_cp / 200);
 			startAddress = 0;
-			UInt16 dd, i, txz, time_11;
-			time_11 = 0;
-			if ((MR9270S_STR.Record_cp % 200) != 0) end_time++;
-			value_进度条.进度.Maximum = end_time;
-			for (dd = 0; dd < end_time; dd++)
+			UInt16 block, i, ch, sample;
+			sample = 0;
+			if ((MR9270S_STR.Record_cp % 200) != 0) blocks++;
+			value_进度条.进度.Maximum = blocks;
+			for (block = 0; block < blocks; block++)
 			{
-				value_进度条.进度.Value = dd;
+				value_进度条.进度.Value = block;
 				slaveID = 1;
 				numofPoints = 0x64;                              //一次传输100个寄存器
 				int exit_err = 0;
@@ -226,17 +226,17 @@ namespace Mr.Signal
 				// Samples are interleaved by channel inside each block.
 				for (i = 0; i < (numofPoints / MR9270S_STR.ch_s); i++)
 				{
-					for (txz = 0; txz < MR9270S_STR.ch_s; txz++)
+					for (ch = 0; ch < MR9270S_STR.ch_s; ch++)
 					{
 						// The two bytes of the register are swapped before the value is taken as a
 						// signed 16-bit sample.
-						value = (short)(values[i * MR9270S_STR.ch_s + txz] >> 8);
-						value |= (short)(values[i * MR9270S_STR.ch_s + txz] << 8);
+						value = (short)(values[i * MR9270S_STR.ch_s + ch] >> 8);
+						value |= (short)(values[i * MR9270S_STR.ch_s + ch] << 8);
 						// This guard drops samples from the padding of the last block, so they
 						// never index past the array.
-						if (time_11 < get_data.Length / MR9270S_STR.ch_s) get_data[txz, time_11] = value;
+						if (sample < get_data.Length / MR9270S_STR.ch_s) get_data[ch, sample] = value;
 					}
-					time_11++;
+					sample++;
 				}
 				startAddress += numofPoints;
 			}
