@@ -1149,7 +1149,7 @@ namespace Mr.Signal
             list_view tep_ime3 = new list_view();
 
             w = p2.X - 30;
-            list_view.long_time_scr temp_scr = new list_view.long_time_scr();
+            list_view.long_time_scr time_step = new list_view.long_time_scr();
             time_scr = L_CVs.CS_Time_Start;
             time_scr2 = L_CVs.CS_Time_End;
             time_scr.date_L *= L_CVs.time_interval;
@@ -1190,9 +1190,9 @@ namespace Mr.Signal
             B += time_scr2.ms;
             C = B - A;
             C /= (UInt64)L_CVs.WV;
-            temp_scr.date_L = (uint)(C / L_CVs.MS_bei);
-            temp_scr.ms = (uint)(C % L_CVs.MS_bei);
-            time_scr = tep_ime3.longtime_add(time_scr, temp_scr, L_CVs.time_interval, L_CVs.MS_bei);  
+            time_step.date_L = (uint)(C / L_CVs.MS_bei);
+            time_step.ms = (uint)(C % L_CVs.MS_bei);
+            time_scr = tep_ime3.longtime_add(time_scr, time_step, L_CVs.time_interval, L_CVs.MS_bei);  
 
             // Vertical
             for (h = 0; h < L_CVs.WV; h++)
@@ -1219,7 +1219,7 @@ namespace Mr.Signal
                                                                 L_CVs.Font_clr,
                                                                 w,
                                                                 p2.Y + 19);
-                        time_scr = tep_ime3.longtime_add(time_scr, temp_scr, L_CVs.time_interval, L_CVs.MS_bei);
+                        time_scr = tep_ime3.longtime_add(time_scr, time_step, L_CVs.time_interval, L_CVs.MS_bei);
                     }
                 } 
             }
